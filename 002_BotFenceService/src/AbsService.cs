@@ -821,10 +821,8 @@ namespace BotFenceService
             // weekly mail?
             if (Config.Email_weekly)
             {
-                // Compared against Last_daily_email, the same field that the daily email updates
-                // every night. When both kinds are on, a daily email in the past 6.9 days holds
-                // this back.
-                if (Config.Last_daily_email < System.DateTime.Now.AddDays(-6.9))
+                // Last_weekly_email is its own field, so daily emails do not hold this back.
+                if (Config.Last_weekly_email < System.DateTime.Now.AddDays(-6.9))
                 {
                     // send weekly email on Monday morning:
                     if (DateTime.Now.DayOfWeek == System.DayOfWeek.Monday)
@@ -1331,9 +1329,7 @@ namespace BotFenceService
 
         private static void Send_Weekly_Email()
         {
-            // Writes the same Last_daily_email field as the daily email. The weekly email
-            // therefore also delays the next daily email.
-            Config.Last_daily_email = System.DateTime.Now;
+            Config.Last_weekly_email = System.DateTime.Now;
             Config.SaveSettings();
 
             debuglog("Sending weekly Email");
@@ -2104,8 +2100,8 @@ namespace BotFenceService
             return false;
         }
         /// <summary>
-        /// Turns one event-log record (4625, 18456 or 1035) into an attack entry unless an
-        /// exception list excludes it. Events older than Attacks_read_until are already in
+        /// Turns one event-log record (4625, 18456 or 1035) into an attack entry unless its
+        /// Monitor_ setting is off or an exception list excludes it. Events older than Attacks_read_until are already in
         /// attacks.xml and are ignored.
         /// </summary>
         private static void Parse_Event(EventRecord eventInstance, bool show_in_log)
@@ -2118,7 +2114,7 @@ namespace BotFenceService
             }
 
 
-            if (eventInstance.Id == 4625)
+            if (eventInstance.Id == 4625 && Config.Monitor_Windows)
             {
                 // 4625 records with an empty source address or "-" have no network origin and are
                 // skipped.
@@ -2171,7 +2167,7 @@ namespace BotFenceService
             // source: MSSQLSERVER
             // Event ID:18456
             //Login failed for user 'xxx'. Reason: Could not find a login matching the name provided. [CLIENT: <ip>]
-            if (eventInstance.Id == 18456)
+            if (eventInstance.Id == 18456 && Config.Monitor_SQLServer)
             {
                 AttackEntry entry = new AttackEntry();
                 // The client IP is taken out of the "[CLIENT: ...]" text in Properties[2].
@@ -2227,7 +2223,7 @@ namespace BotFenceService
             //Sender:
             //First Recipient:
 
-            if (eventInstance.Id == 1035)
+            if (eventInstance.Id == 1035 && Config.Monitor_Exchange)
             {
                 AttackEntry entry = new AttackEntry();
                 // Properties[3] holds the source endpoint.
@@ -3238,17 +3234,16 @@ namespace BotFenceService
 
         /// <summary>
         /// WCF call. It saves the settings the UI sent and signals ServiceMain to reload them. The
-        /// log options are copied from the current Config, which still holds the old values until
-        /// ServiceMain reloads.
+        /// log options take effect at once.
         /// </summary>
         public void SaveConfig(cAbsSettings config)
         {
             debuglog("WCF SaveConfig()");
             config.SaveSettings();
             Main_Reread_Settings = true;
-            DailyLogfiles = AbsService.Config.DailyLogfiles;
-            MaxLogfileLines = AbsService.Config.MaxLogfileLines;
-            DeleteLogfilesAfterNrDays = AbsService.Config.DeleteLogfilesAfterNrDays;
+            DailyLogfiles = config.DailyLogfiles;
+            MaxLogfileLines = config.MaxLogfileLines;
+            DeleteLogfilesAfterNrDays = config.DeleteLogfilesAfterNrDays;
         }
 
         public String getVersion()

@@ -145,6 +145,7 @@ namespace BotFenceService
       xmlF.SetValue("config", "hours_blocked_repeats", this.hours_blocked_repeats);
       xmlF.SetValue("profile", "MaxLogfileLines", this.MaxLogfileLines);
       xmlF.SetValue("profile", "DeleteLogfilesAfterNrDays", this.DeleteLogfilesAfterNrDays);
+      xmlF.SetValue("profile", "DailyLogfiles", this.DailyLogfiles);
 
       xmlF.SetValue("profile", "Monitor_Windows", this.Monitor_Windows);
       xmlF.SetValue("profile", "Monitor_SQLServer", this.Monitor_SQLServer);
@@ -242,6 +243,7 @@ namespace BotFenceService
             this.hours_blocked_repeats = xmlF.GetValue("config", "hours_blocked_repeats", 1200);
             this.MaxLogfileLines = xmlF.GetValue("profile", "MaxLogfileLines", 10000);
             this.DeleteLogfilesAfterNrDays = xmlF.GetValue("profile", "DeleteLogfilesAfterNrDays", 30);
+            this.DailyLogfiles = xmlF.GetValue("profile", "DailyLogfiles", false);
             this.Monitor_Windows = xmlF.GetValue("profile", "Monitor_Windows", true);
             this.Monitor_SQLServer = xmlF.GetValue("profile", "Monitor_SQLServer", true);
             this.Monitor_Exchange = xmlF.GetValue("profile", "Monitor_Exchange", true);
