@@ -10,7 +10,7 @@ namespace BotFence.Tests
   /// <summary>
   /// The service started the README's way, under mono-service, from a folder of its own with its
   /// own event log, firewall rules and registry, on ports 187xx so that a running service is not
-  /// disturbed; and the admin's WCF calls to it.
+  /// disturbed; with the stand-ins of the remote services if asked; and the admin's WCF calls.
   /// </summary>
   public class ServiceRun : IDisposable
   {
@@ -18,8 +18,9 @@ namespace BotFence.Tests
     public readonly string Folder;
     public readonly string ExeFolder;
     private int pid;
+    private Process remote;
 
-    public ServiceRun()
+    public ServiceRun(bool with_remote_services = false)
     {
       Folder = Path.Combine(Path.GetTempPath(), "botfence-test-" + Guid.NewGuid().ToString("N"));
       ExeFolder = Path.Combine(Folder, "svc");
@@ -33,7 +34,31 @@ namespace BotFence.Tests
       }
       string config = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BotFenceService.exe.config"));
       File.WriteAllText(Path.Combine(ExeFolder, "BotFenceService.exe.config"), config.Replace("localhost:87", "localhost:187"));
+      if (with_remote_services)
+      {
+        Start_remote_services();
+      }
     }
+
+    /// <summary>
+    /// The stand-in of the geolocation, notification and licence servers, mailing into MailFolder.
+    /// </summary>
+    private void Start_remote_services()
+    {
+      string built = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "BotFence.Tests"), Path.Combine("stubs", "RemoteServices"));
+      string folder = Path.Combine(Folder, "remote");
+      Directory.CreateDirectory(folder);
+      foreach (string file in new[] { "RemoteServices.exe", "Seldenix.dll", "ccXML.dll", "locations.csv" })
+      {
+        File.Copy(Path.Combine(built, file), Path.Combine(folder, file));
+      }
+      string config = File.ReadAllText(Path.Combine(built, "RemoteServices.exe.config"));
+      File.WriteAllText(Path.Combine(folder, "RemoteServices.exe.config"), config.Replace("localhost:87", "localhost:187").Replace("value=\"mail\"", "value=\"" + MailFolder + "\""));
+      remote = Process.Start(new ProcessStartInfo("mono", Path.Combine(folder, "RemoteServices.exe")) { UseShellExecute = false, RedirectStandardOutput = true });
+      remote.StandardOutput.ReadLine();
+    }
+
+    public string MailFolder { get { return Path.Combine(Folder, "mail"); } }
 
     public string EventLogFolder { get { return Path.Combine(Folder, "eventlog"); } }
     public string RulesFolder { get { return Path.Combine(Folder, "rules"); } }
@@ -126,6 +151,11 @@ namespace BotFence.Tests
     public void Dispose()
     {
       Stop();
+      if (remote != null)
+      {
+        remote.Kill();
+        remote.WaitForExit();
+      }
       Directory.Delete(Folder, true);
     }
 
