@@ -56,8 +56,10 @@ namespace BotFenceAdmin {
          cbLogfileDeleteOld.Checked = Config.DeleteLogfilesAfterNrDays > 0;
          cbMonitorWindowsLogin.Checked = Config.Monitor_Windows;
          cbMonitorSQLserver.Checked = Config.Monitor_SQLServer;
+         tbExchangeLogPath.Text = Config.Exchange_Logfolder;
          // If the config value is true, this assignment raises cbMonitorExchange_CheckedChanged.
-         // That handler can run the Exchange shell query while the form is still loading.
+         // With no folder saved, that handler runs the Exchange shell query while the form is
+         // still loading.
          cbMonitorExchange.Checked = Config.Monitor_Exchange;
          cbMonitorFTP.Checked = Config.Monitor_FTP;
          tbFTPfolder.Text = Config.FTP_Foldername;
