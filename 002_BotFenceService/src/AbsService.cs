@@ -2101,8 +2101,8 @@ namespace BotFenceService
         }
         /// <summary>
         /// Turns one event-log record (4625, 18456 or 1035) into an attack entry unless its
-        /// Monitor_ setting is off or an exception list excludes it. Events older than Attacks_read_until are already in
-        /// attacks.xml and are ignored.
+        /// Monitor_ setting is off or an exception list excludes it. Events older than
+        /// Attacks_read_until are already in attacks.xml and are ignored.
         /// </summary>
         private static void Parse_Event(EventRecord eventInstance, bool show_in_log)
         {

@@ -19,6 +19,7 @@ namespace BotFence.Tests
     public readonly string ExeFolder;
     private int pid;
     private Process remote;
+    private IWCFServiceAbs admin;
 
     public ServiceRun(bool with_remote_services = false)
     {
@@ -94,18 +95,30 @@ namespace BotFence.Tests
     public void Stop()
     {
       if (pid == 0) return;
+      admin = null;
       Process.Start("kill", "-TERM " + pid).WaitForExit();
       Until(() => !Directory.Exists("/proc/" + pid), "the service to stop");
       File.Delete(Path.Combine(Folder, "service.lock"));
       pid = 0;
     }
 
+    /// <summary>
+    /// The admin's connection, one for the run: the service takes only a few sessions at a time,
+    /// and under Mono a closed session stops its listener.
+    /// </summary>
     public IWCFServiceAbs Admin()
+    {
+      if (admin == null) admin = New_channel();
+      return admin;
+    }
+
+    private static IWCFServiceAbs New_channel()
     {
       var factory = new ChannelFactory<IWCFServiceAbs>(new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 16777216 },
         new EndpointAddress("net.tcp://localhost:18731/BotFenceService"));
       return factory.CreateChannel();
     }
+
 
     /// <summary>
     /// Saves an admin e-mail address and the changes through the admin's call, and waits until
@@ -163,7 +176,7 @@ namespace BotFence.Tests
     {
       try
       {
-        return Admin().getVersion() != null;
+        return New_channel().getVersion() != null;
       }
       catch (Exception)
       {
