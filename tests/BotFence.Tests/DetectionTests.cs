@@ -201,5 +201,42 @@ namespace BotFence.Tests
         Assert.Contains("Subject: BotFence: the licence has expired", File.ReadAllText(Directory.GetFiles(run.MailFolder, "*.eml").Single()));
       }
     }
+
+    [Fact]
+    public void Statistics_after_a_restart_count_attacks_addresses_blocks_and_countries()
+    {
+      using (var run = new ServiceRun(with_remote_services: true).Start())
+      {
+        run.Configure(c => c.attack_trigger_1h = 2);
+        run.Write4625("administrator", "203.0.113.7");
+        run.Write4625("administrator", "203.0.113.7");
+        ServiceRun.Until(() => run.Read("BlockedIPs.xml").Contains("<Country>United States</Country>"), "the block in BlockedIPs.xml");
+        run.Stop();
+        run.Start();
+        run.WaitForLog("Now checking new events.");
+        var stats = run.Admin().getStatistics();
+        // The history scan at start reads again the events at the newest saved time, as its
+        // comment says, so the attack count can be above 2.
+        Assert.True(stats.NumAttacks1h >= 2);
+        Assert.Equal(stats.NumAttacks1h, stats.NumAttacks24h);
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { stats.NumIPs1h, stats.NumIPs24h, stats.NumTotalIPsBlocked });
+        Assert.Equal("United States", stats.Top10CountriesNames[0]);
+        Assert.Equal(1, stats.Top10CountriesIPs[0]);
+      }
+    }
+
+    [Fact]
+    public void Daily_log_files_start_once_the_admin_has_loaded_the_settings_and_old_ones_are_removed()
+    {
+      using (var run = new ServiceRun().Start())
+      {
+        string old = Path.Combine(run.ExeFolder, "BotFenceService" + DateTime.Now.AddDays(-3).ToString("yyyyMMdd") + ".log");
+        File.WriteAllText(old, "old\n");
+        run.Configure(c => { c.DailyLogfiles = true; c.DeleteLogfilesAfterNrDays = 3; });
+        run.Write4625("administrator", "198.51.100.80");
+        ServiceRun.Until(() => !File.Exists(old), "the old log file to be removed");
+        Assert.True(File.Exists(Path.Combine(run.ExeFolder, "BotFenceService" + DateTime.Now.AddDays(-1).ToString("yyyyMMdd") + ".log")));
+      }
+    }
   }
 }
