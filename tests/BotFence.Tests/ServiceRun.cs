@@ -122,7 +122,7 @@ namespace BotFence.Tests
 
     /// <summary>
     /// Saves an admin e-mail address and the changes through the admin's call, and waits until
-    /// the service watches for new events.
+    /// the service watches for new events, its event-log watchers included.
     /// </summary>
     public cAbsSettings Configure(Action<cAbsSettings> change = null)
     {
@@ -131,6 +131,9 @@ namespace BotFence.Tests
       if (change != null) change(config);
       Admin().SaveConfig(config);
       WaitForLog("Now checking new events.");
+      // The event-log watchers are set up right after that line.
+      Until(() => Read("internals.log").Contains("(Re-)creating log watchers"), "the event-log watchers");
+      Thread.Sleep(1000);
       return config;
     }
 
