@@ -8,7 +8,9 @@ export MONO_IOMAP=all
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 out=$(mktemp)
 # Into a file, not a pipe: the service processes that the tests start would hold a pipe open.
-xvfb-run -a mono "$runner" tests/BotFence.Tests/bin/Debug/net48/BotFence.Tests.dll -parallel none > "$out" 2>&1 < /dev/null
+# Not shadow-copied: the reports that the tests send in this process read their templates beside
+# the service's exe.
+xvfb-run -a mono "$runner" tests/BotFence.Tests/bin/Debug/net48/BotFence.Tests.dll -parallel none -noshadow > "$out" 2>&1 < /dev/null
 rc=$?
 cat "$out"
 sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$out" |
