@@ -198,7 +198,7 @@ namespace BotFence.Tests
         ServiceRun.Until(() => run.Read("BlockedIPs.xml").Contains("<IP>" + cIPrange.IPstr_to_long("198.51.100.70") + "</IP>"), "the address in BlockedIPs.xml");
         Assert.Equal("", Rule(run));
         Assert.DoesNotContain("New block", run.Log);
-        Assert.Contains("Subject: BotFence: the licence has expired", File.ReadAllText(Directory.GetFiles(run.MailFolder, "*.eml").Single()));
+        Assert.Contains("Subject: BotFence: the licence has expired", run.Mail);
       }
     }
 

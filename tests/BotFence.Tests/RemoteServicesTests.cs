@@ -35,7 +35,7 @@ namespace BotFence.Tests
         run.Write4625("administrator", "198.51.100.20");
         run.Write4625("administrator", "198.51.100.20");
         ServiceRun.Until(() => Directory.Exists(run.MailFolder) && Directory.GetFiles(run.MailFolder, "*.eml").Any(), "an e-mail");
-        string mail = File.ReadAllText(Directory.GetFiles(run.MailFolder, "*.eml").Single());
+        string mail = run.Mail;
         Assert.Contains("To: admin@example.com", mail);
         Assert.Contains("Subject: BotFence blocked 198.51.100.20", mail);
         Assert.Contains("Location: Canada, Ontario, Toronto", mail);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using BotFenceService;
@@ -60,6 +61,11 @@ namespace BotFence.Tests
     }
 
     public string MailFolder { get { return Path.Combine(Folder, "mail"); } }
+
+    /// <summary>
+    /// The one e-mail sent, its long lines joined again (quoted-printable breaks them with "=").
+    /// </summary>
+    public string Mail { get { return File.ReadAllText(Directory.GetFiles(MailFolder, "*.eml").Single()).Replace("=\r\n", ""); } }
 
     public string EventLogFolder { get { return Path.Combine(Folder, "eventlog"); } }
     public string RulesFolder { get { return Path.Combine(Folder, "rules"); } }

@@ -65,14 +65,6 @@ namespace BotFence.Tests
       }
     }
 
-    /// <summary>
-    /// The one e-mail sent, its long lines joined again (quoted-printable breaks them with "=").
-    /// </summary>
-    private static string Mail(ServiceRun run)
-    {
-      return File.ReadAllText(Directory.GetFiles(run.MailFolder, "*.eml").Single()).Replace("=\r\n", "");
-    }
-
     [Fact]
     public void The_daily_report_goes_out_once_after_midnight_with_the_last_days_blocks()
     {
@@ -80,7 +72,7 @@ namespace BotFence.Tests
       {
         Execute_at_the_daily_reports_minute(trial_days_used: 0);
         Assert.NotEqual(Long_ago, AbsService.Config.Last_daily_email);
-        string mail = Mail(run);
+        string mail = run.Mail;
         Assert.Contains("Subject: BotFence daily report for " + Environment.MachineName, mail);
         Assert.Contains("198.51.100.91 (Canada, Ontario, Toronto), 5 failed logins on Windows login", mail);
         Assert.DoesNotContain("192.0.2.92", mail);
@@ -96,7 +88,7 @@ namespace BotFence.Tests
         typeof(AbsService).GetMethod("Send_Weekly_Email", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         Assert.NotEqual(Long_ago, AbsService.Config.Last_weekly_email);
         Assert.Equal(Long_ago, AbsService.Config.Last_daily_email);
-        string mail = Mail(run);
+        string mail = run.Mail;
         Assert.Contains("Subject: BotFence weekly report for " + Environment.MachineName, mail);
         Assert.Contains("198.51.100.91 (Canada, Ontario, Toronto), 5 failed logins on Windows login", mail);
         Assert.Contains("192.0.2.92 (Germany, Berlin), 7 failed logins on SQL Server login", mail);
@@ -109,7 +101,7 @@ namespace BotFence.Tests
       using (var run = new ServiceRun(with_remote_services: true))
       {
         Execute_at_the_daily_reports_minute(trial_days_used: 31);
-        string mail = Mail(run);
+        string mail = run.Mail;
         Assert.Contains("the licence has expired", mail);
         Assert.Contains("Addresses that would have been blocked: 1", mail);
       }
