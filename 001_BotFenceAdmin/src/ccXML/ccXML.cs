@@ -103,9 +103,9 @@ namespace ccXML
         /// </summary>
         private void Write_to_TextWriter(TextWriter outfile)
             {
-            // The header declares ISO-8859-1, but the StreamWriter used by Write_to_file encodes
-            // with its own default encoding, not with the declared one.
-            outfile.WriteLine("<?xml version = \"1.0\" encoding = \"ISO-8859-1\" standalone = \"yes\" ?>");
+            // The header declares UTF-8, the default encoding of the StreamWriter used by
+            // Write_to_file and of the StreamReader used by Read_from_file.
+            outfile.WriteLine("<?xml version = \"1.0\" encoding = \"UTF-8\" standalone = \"yes\" ?>");
             RootElement.Write_to_file(outfile, 0);
             outfile.Close();
             }
@@ -141,6 +141,8 @@ namespace ccXML
         private ccXML_Element ccGetProfileValue(string section, string entry)
             {
             ccXML_Element pElement = this.RootElement.find_subelement("profile");
+            section = Globals.NameEncode(section);
+            entry = Globals.NameEncode(entry);
 
             if(pElement == null) return null;
             // Sections and entries are found by matching the full tag text, so the stored tag must
@@ -209,6 +211,8 @@ namespace ccXML
         private ccXML_Element ccMakeProfileValue(string section, string entry)
             {
             ccXML_Element pElement = this.RootElement.find_subelement("profile");
+            section = Globals.NameEncode(section);
+            entry = Globals.NameEncode(entry);
             if(pElement == null) // need to make a profile element
                 {
                 pElement = new ccXML_Element("profile");
@@ -483,8 +487,8 @@ namespace ccXML
                 }
             else // jsut write out this element's name, value and name close statement
                 {
-                // Only the value is HTML-encoded; the tag text in Name is written as is, so quotes
-                // or '<' inside an attribute are not escaped.
+                // Only the value is HTML-encoded here; the tag text in Name is written as is. The
+                // profile functions encode section and entry names when they build it.
                 outfile.WriteLine(indent_string + "<" + this.Name + ">" + Globals.HtmlEncode(this.Value) + "</" + element_name + ">");
                 }
             }
@@ -649,6 +653,15 @@ namespace ccXML
         public static string HtmlEncode(string Value)
             {
             return System.Net.WebUtility.HtmlEncode(Value);
+            }
+
+        /// <summary>
+        /// A section or entry name as it stands in its tag: HTML-encoded, and with '/' as "&#47;"
+        /// because find_subelement splits paths there.
+        /// </summary>
+        public static string NameEncode(string name)
+            {
+            return HtmlEncode(name).Replace("/", "&#47;");
             }
 
         public static string HtmlDecode(string elementstr)
