@@ -25,8 +25,8 @@ namespace BotFenceService
 
         /// <summary>
         /// Host for the IWCFServiceAbs contract implemented by this class. ServiceMain recreates it
-        /// whenever it faults and also every pass where more than 5 minutes have gone by since the
-        /// last pass. OnStop closes it and sets it to null.
+        /// whenever it faults or a rebuild failed, and also every pass where more than 5 minutes
+        /// have gone by since the last pass. OnStop closes it and sets it to null.
         /// </summary>
         public static ServiceHost WCFserviceHost = null;
         /// <summary>
@@ -591,9 +591,9 @@ namespace BotFenceService
                     }
                 }
 
-                // Also rebuilt every 5 minutes, not only when faulted. If an earlier rebuild left
-                // the field null, reading .State throws outside any try and ends this loop.
-                if (((DateTime.Now - last_servicehost_construction).TotalMinutes > 5) || (WCFserviceHost.State == CommunicationState.Faulted))
+                // Also rebuilt every 5 minutes, not only when faulted, and again on the next pass
+                // when an earlier rebuild failed and left the field null.
+                if (((DateTime.Now - last_servicehost_construction).TotalMinutes > 5) || (WCFserviceHost == null) || (WCFserviceHost.State == CommunicationState.Faulted))
                 {
                     debuglog("Recreating service host because comm state faulted or longer than 5 minutes out sleeping");
                     try
@@ -613,7 +613,7 @@ namespace BotFenceService
                     }
                 }
 
-                if (((DateTime.Now - last_servicehost_construction).TotalMinutes > 5) || (BotFenceWFCServiceHost.State == CommunicationState.Faulted))
+                if (((DateTime.Now - last_servicehost_construction).TotalMinutes > 5) || (BotFenceWFCServiceHost == null) || (BotFenceWFCServiceHost.State == CommunicationState.Faulted))
                 {
                     debuglog("Recreating BotFenceWFCServiceHost host because comm state faulted or longer than 5 minutes out sleeping");
                     try
@@ -1731,6 +1731,7 @@ namespace BotFenceService
 
                             // okay, it was an incorrect login
                             if (attack_datetime < single_Logfile_and_Lastdate.Last_Logread) continue; // must be *later than* last read
+                            if (attack_datetime < Attacks_read_until) continue;
 
                             AttackEntry entry = new AttackEntry();
                             entry.IP = cIPrange.IPstr_to_long(ip);
@@ -2344,11 +2345,11 @@ namespace BotFenceService
                                     // listed.
                                     if (curUsers.Count() == 4)
                                     {
-                                        username = string.Format(Strings.strAccount2plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.Count() - 2);
+                                        username = username + ", " + string.Format(Strings.strAccount2plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.Count() - 2);
                                     }
                                     else if (curUsers.Count() > 4)
                                     {
-                                        username = string.Format(Strings.strAccount3plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.ElementAt(2).Key, curUsers.Count() - 3);
+                                        username = username + ", " + string.Format(Strings.strAccount3plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.ElementAt(2).Key, curUsers.Count() - 3);
                                     }
                                     else
                                     {
@@ -2356,11 +2357,11 @@ namespace BotFenceService
                                         {
                                             username = username + ", " + curuser.Key;
                                         }
-                                        username = username.Substring(2); // ignore the first comma
                                     }
                                 }
                                 // Drops the leading ", ".
                                 targets = targets.Substring(2); // ignore the first comma
+                                username = username.Substring(2); // ignore the first comma
 
                                 var blocked_ip = new BlockedIP();
                                 blocked_ip.IP = curIPAttacks.Key;
@@ -2519,18 +2520,21 @@ namespace BotFenceService
                 attackIPsCached.numAttacks++;
 
                 bool blocked_already = false;
-                // Reads BlockedIPs without BlockedIPs_lock. This runs on the watcher and scanner
-                // threads while ServicenewBlocks can be adding to the list.
-                var alreadyoppenent = BlockedIPs.Find(c => c.IP == new_Attack_IP);
-                blocked_already = (alreadyoppenent != null);
-                // Raises Count whether or not this call ends up blocking.
-                if (blocked_already) alreadyoppenent.Count++;
                 bool blocked_already_3 = false;
-                lock (new_BlockedIPs_lock)
+                // Both lists are read under BlockedIPs_lock, which ServicenewBlocks holds while it
+                // moves an entry from new_BlockedIPs to BlockedIPs, so the entry is found in one.
+                lock (BlockedIPs_lock)
                 {
-                    var alreadyopponent_3 = new_BlockedIPs.Find(b => b.IP == new_Attack_IP);
-                    blocked_already_3 = (alreadyopponent_3 != null);
-                    if (blocked_already_3) alreadyopponent_3.Count++;
+                    var alreadyoppenent = BlockedIPs.Find(c => c.IP == new_Attack_IP);
+                    blocked_already = (alreadyoppenent != null);
+                    // Raises Count whether or not this call ends up blocking.
+                    if (blocked_already) alreadyoppenent.Count++;
+                    lock (new_BlockedIPs_lock)
+                    {
+                        var alreadyopponent_3 = new_BlockedIPs.Find(b => b.IP == new_Attack_IP);
+                        blocked_already_3 = (alreadyopponent_3 != null);
+                        if (blocked_already_3) alreadyopponent_3.Count++;
+                    }
                 }
 
                 // Only the 1h trigger is used here. The 24h limits are left to slow_Check_Attacks.
@@ -2572,7 +2576,7 @@ namespace BotFenceService
                 if (AttackedUser == null)
                 {
                     AttackedUser = new AttackedUserCached();
-                    AttackedUser.Username = WebUtility.HtmlEncode(Username);
+                    AttackedUser.Username = Username;
                     AttackedUser.AttackingIPs = new List<long>();
                     AttackedUser.AttackingIPs.Add(new_Attack_IP);
 
@@ -2592,13 +2596,16 @@ namespace BotFenceService
                     foreach (var block_this_ip in AttackedUser.AttackingIPs)
                     {
                         bool blocked_already_4 = false;
-                        var alreadyoppenent4 = BlockedIPs.Find(c => c.IP == block_this_ip);
-                        blocked_already_4 = (alreadyoppenent4 != null);
                         bool blocked_already_5 = false;
-                        lock (new_BlockedIPs_lock)
+                        lock (BlockedIPs_lock)
                         {
-                            var alreadyoppenent5 = new_BlockedIPs.Find(b => b.IP == block_this_ip);
-                            blocked_already_5 = (alreadyoppenent5 != null);
+                            var alreadyoppenent4 = BlockedIPs.Find(c => c.IP == block_this_ip);
+                            blocked_already_4 = (alreadyoppenent4 != null);
+                            lock (new_BlockedIPs_lock)
+                            {
+                                var alreadyoppenent5 = new_BlockedIPs.Find(b => b.IP == block_this_ip);
+                                blocked_already_5 = (alreadyoppenent5 != null);
+                            }
                         }
 
                         if ((!blocked_already_5) && (!blocked_already_4))

@@ -25,17 +25,20 @@ namespace BotFence.Tests
     }
 
     [Fact]
-    public void A_failed_PASS_in_an_IIS_FTP_log_is_a_failed_login()
+    public void A_failed_PASS_in_an_IIS_FTP_log_is_a_failed_login_and_counts_once_after_a_restart()
     {
       using (var run = new ServiceRun().Start())
       {
         string folder = Path.Combine(run.Folder, "ftplogs");
         Directory.CreateDirectory(Path.Combine(folder, "FTPSVC2"));
-        run.Configure(c => c.FTP_Foldername = folder);
+        run.Configure(c => { c.FTP_Foldername = folder; c.attack_trigger_1h = 2; });
+        string before = DateTime.UtcNow.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         File.WriteAllLines(Path.Combine(folder, "FTPSVC2", "u_ex.log"), new[]
         {
           "#Fields: date time c-ip c-port cs-username s-ip s-port cs-method cs-uri-stem sc-status sc-win32-status",
+          before + " 192.0.2.50 50123 - 10.0.0.1 21 USER ftpadmin 331 0",
+          before + " 192.0.2.50 50123 - 10.0.0.1 21 PASS *** 530 1326",
           now + " 192.0.2.50 50123 - 10.0.0.1 21 USER ftpadmin 331 0",
           now + " 192.0.2.50 50123 - 10.0.0.1 21 PASS *** 530 1326",
           now + " 192.0.2.51 50124 - 10.0.0.1 21 USER good 331 0",
@@ -43,6 +46,15 @@ namespace BotFence.Tests
         });
         run.WaitForLog("Failed FTP login: account ftpadmin from 192.0.2.50");
         Assert.DoesNotContain("192.0.2.51", run.Log);
+
+        // The two attacks are saved with the block; after a restart the log is read again from
+        // its start, and only the attack at the newest saved time is read twice.
+        ServiceRun.Until(() => run.Read("attacks.xml").Split(new[] { "<AttackEntry>" }, StringSplitOptions.None).Length == 3, "the attacks in attacks.xml");
+        run.Stop();
+        run.Start();
+        run.WaitForLog("Now checking new events.");
+        ServiceRun.Until(() => run.Admin().getStatistics().NumAttacks1h > 2, "the attacks read at start");
+        Assert.Equal(3, run.Admin().getStatistics().NumAttacks1h);
       }
     }
 
