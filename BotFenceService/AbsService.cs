@@ -1552,7 +1552,7 @@ namespace BotFenceService
 
         private static void Parse_FTP(bool show_in_log)
         {
-            bool not_so_long_ago = false;
+            bool attack_recorded = false;
             if (Config.Monitor_FTP)
             {
                 try
@@ -1563,7 +1563,7 @@ namespace BotFenceService
                     {
                         foreach (String single_Logfile in System.IO.Directory.GetFiles(single_FTPfolder, "*.log"))
                         {
-                            not_so_long_ago |= Parse_FTP_Logfile(single_Logfile, show_in_log);
+                            attack_recorded |= Parse_FTP_Logfile(single_Logfile, show_in_log);
                         }
                     }
                 }
@@ -1594,7 +1594,7 @@ namespace BotFenceService
         /// </summary>
         static private bool Parse_FTP_Logfile(String filename, bool show_in_log)
         {
-            bool not_so_long_ago = false;
+            bool attack_recorded = false;
             System.DateTime Method_start = System.DateTime.Now;
 
             // get logfile from list if possible:
@@ -1655,16 +1655,16 @@ namespace BotFenceService
                             System.IO.File.Delete(temp_path);
                             single_Logfile_and_Lastdate.Last_Logread = write_time;
 
-                            return not_so_long_ago;
+                            return attack_recorded;
                         }
                     }
-                    String Logfile_rest_oflinestring = "";
+                    String logline = "";
                     String username = BotFenceService.Resources.Strings.strFilezillaUnknownUser;
-                    while ((Logfile_rest_oflinestring = filelogreader.ReadLine()) != null)
+                    while ((logline = filelogreader.ReadLine()) != null)
                     {
                         try
                         {
-                            String Logfile_rest_of_single_line = Logfile_rest_oflinestring;
+                            String Logfile_rest_of_single_line = logline;
 
                             // ignore comments:
                             if (Logfile_rest_of_single_line.IndexOf("#") == 0) continue;
@@ -1688,46 +1688,46 @@ namespace BotFenceService
                             Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(ip.Length + 1);
                             ip = ip.Trim();
                             //
-                            String ms_FTP_server_port = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(ms_FTP_server_port.Length + 1);
-                            ms_FTP_server_port = ms_FTP_server_port.Trim();
+                            String client_port = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(client_port.Length + 1);
+                            client_port = client_port.Trim();
                             //
-                            String client_IP_port_number = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(client_IP_port_number.Length + 1);
-                            client_IP_port_number = client_IP_port_number.Trim();
+                            String logged_username = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(logged_username.Length + 1);
+                            logged_username = logged_username.Trim();
                             //
-                            String client_IP_address = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(client_IP_address.Length + 1);
-                            client_IP_address = client_IP_address.Trim();
+                            String server_IP = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(server_IP.Length + 1);
+                            server_IP = server_IP.Trim();
                             //
-                            String userage_name_password_Residual = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(userage_name_password_Residual.Length + 1);
-                            userage_name_password_Residual = userage_name_password_Residual.Trim();
+                            String server_port = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(server_port.Length + 1);
+                            server_port = server_port.Trim();
                             //
-                            String Residual_Method = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Residual_Method.Length + 1);
-                            Residual_Method = Residual_Method.Trim();
+                            String method = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(method.Length + 1);
+                            method = method.Trim();
                             //
-                            String Ressidual_Target_Username = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Ressidual_Target_Username.Length + 1);
-                            Ressidual_Target_Username = Ressidual_Target_Username.Trim();
+                            String uri_stem = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(uri_stem.Length + 1);
+                            uri_stem = uri_stem.Trim();
 
                             // The USER command carries the attempted name in the uri-stem field.
                             // It is remembered for the PASS line after it.
-                            if (Residual_Method == "USER")
+                            if (method == "USER")
                             {
-                                username = Ressidual_Target_Username;
+                                username = uri_stem;
                                 continue;
                             }
-                            if (Residual_Method != "PASS") continue;
+                            if (method != "PASS") continue;
 
-                            String Residual_status = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Residual_status.Length + 1);
-                            Residual_status = Residual_status.Trim();
+                            String status = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(" "));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(status.Length + 1);
+                            status = status.Trim();
 
                             // 230 is the FTP success reply. Any other status on a PASS counts as a
                             // failure.
-                            if (Residual_status == "230") continue; // login successful
+                            if (status == "230") continue; // login successful
 
                             // okay, it was an incorrect login
                             if (attack_datetime < single_Logfile_and_Lastdate.Last_Logread) continue; // must be *later than* last read
@@ -1770,7 +1770,7 @@ namespace BotFenceService
                                 fast_Check_Attacks(entry.IP, entry.Username, entry.Target, entry.timestamp);
                                 // Set only when an attack is recorded. Parse_FTP collects it, but
                                 // nothing acts on it.
-                                not_so_long_ago = true;
+                                attack_recorded = true;
 
                                 if (show_in_log)
                                 {
@@ -1780,7 +1780,7 @@ namespace BotFenceService
                         }
                         catch (Exception exc)
                         {
-                            debuglog("Exception in FTP log analyze line: #" + Logfile_rest_oflinestring + "#:");
+                            debuglog("Exception in FTP log analyze line: #" + logline + "#:");
                             debuglog(exc.ToString());
                         }
                     }
@@ -1803,7 +1803,7 @@ namespace BotFenceService
                 debuglog("Did Parse_FTP_Logfile: " + method_execution_time.ToString() + " seconds");
             }
 
-            return not_so_long_ago;
+            return attack_recorded;
 
         }
 
@@ -1817,7 +1817,7 @@ namespace BotFenceService
         private static void Parse_Exchange_Receivelog(bool show_in_log)
         {
             // Computed but never returned.
-            bool not_so_long_ago = false;
+            bool attack_recorded = false;
             if (Config.Monitor_Exchange)
             {
                 if (Config.Exchange_Logfolder != "")
@@ -1826,7 +1826,7 @@ namespace BotFenceService
                     {
                         foreach (String single_Logfile in System.IO.Directory.GetFiles(Config.Exchange_Logfolder, "*.log"))
                         {
-                            not_so_long_ago |= Parse_Exchange_Receive_Logfile(single_Logfile, show_in_log);
+                            attack_recorded |= Parse_Exchange_Receive_Logfile(single_Logfile, show_in_log);
                         }
                     }
                     catch (Exception exc)
@@ -1856,7 +1856,7 @@ namespace BotFenceService
                 Logfiles_and_LastDates.Add(single_Logfile_and_Lastdate);
             }
 
-            bool not_so_long_ago = false;
+            bool attack_recorded = false;
             String src_path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             // One temp file shared by every Exchange log, with the same overlap caveat as the FTP
             // temp file.
@@ -1898,30 +1898,30 @@ namespace BotFenceService
                             System.IO.File.Delete(temp_path);
                             single_Logfile_and_Lastdate.Last_Logread = write_time;
                             debuglog("nothing new " + ((int)(System.DateTime.Now - Method_start).TotalSeconds).ToString() + " seconds");
-                            return not_so_long_ago;
+                            return attack_recorded;
                         }
                     }
 
-                    String Logfile_rest_oflinestring = "";
+                    String logline = "";
                     String username = BotFenceService.Resources.Strings.strFilezillaUnknownUser;
-                    bool found_several_logins_in_a_row = false;
-                    while ((Logfile_rest_oflinestring = filelogreader.ReadLine()) != null)
+                    bool previous_line_denied = false;
+                    while ((logline = filelogreader.ReadLine()) != null)
                     {
                         try
                         {
-                            String Logfile_rest_of_single_line = Logfile_rest_oflinestring;
+                            String Logfile_rest_of_single_line = logline;
 
                             // ignore comments:
                             if (Logfile_rest_of_single_line.IndexOf("#") == 0) continue;
 
                             // parse
                             //2021-06-26T10:01:49.264Z
-                            String ziso3339datetime = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf("Z") + 1);
+                            String iso_datetime = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf("Z") + 1);
                             // RoundtripKind keeps the Z as UTC, then the value is converted to
                             // local time.
-                            DateTime attack_datetime = System.DateTime.Parse(ziso3339datetime, null, System.Globalization.DateTimeStyles.RoundtripKind).ToLocalTime();
+                            DateTime attack_datetime = System.DateTime.Parse(iso_datetime, null, System.Globalization.DateTimeStyles.RoundtripKind).ToLocalTime();
                             //
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(ziso3339datetime.Length + 1);
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(iso_datetime.Length + 1);
                             // ignore old
                             if (attack_datetime < single_Logfile_and_Lastdate.Last_Logread.AddSeconds(-10)) continue; // account for differences in regional time when getting the date
                             //
@@ -1941,41 +1941,41 @@ namespace BotFenceService
                             Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Local_IP.Length + 1);
                             Local_IP = Local_IP.Trim();
                             //
-                            String Residual_Port = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Residual_Port.Length + 1);
-                            Residual_Port = Residual_Port.Trim();
+                            String Local_Port = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Local_Port.Length + 1);
+                            Local_Port = Local_Port.Trim();
                             //
                             // remote endpoint
                             String ip = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(":"));
                             Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(ip.Length + 1);
                             ip = ip.Trim();
                             //
-                            String Residual_ClientPort = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Residual_ClientPort.Length + 1);
-                            Residual_ClientPort = Residual_ClientPort.Trim();
+                            String Remote_Port = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Remote_Port.Length + 1);
+                            Remote_Port = Remote_Port.Trim();
                             //
-                            String Residual_Event = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Residual_Event.Length + 1);
+                            String Event = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Event.Length + 1);
                             //
-                            String Residual_Data = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
-                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Residual_Data.Length + 1);
+                            String Data = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(","));
+                            Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Data.Length + 1);
 
                             // The denial line names no user. The flag waits for the "User Name:"
                             // line that follows.
                             if (Logfile_rest_of_single_line.IndexOf("Inbound AUTH LOGIN failed because of LogonDenied") >= 0)
                             {
                                 // we need the *next* line to know the user name
-                                found_several_logins_in_a_row = true;
+                                previous_line_denied = true;
                                 continue;
                             }
                             // Taken only straight after a denial line. The flag is reset at the
                             // end of every line, so any line in between loses the pairing.
-                            if (found_several_logins_in_a_row && Logfile_rest_of_single_line.IndexOf("User Name:") >= 0)
+                            if (previous_line_denied && Logfile_rest_of_single_line.IndexOf("User Name:") >= 0)
                             {
                                 // next line has "next" user (if we've seen the "LogonDenied" in the line before)
                                 // context: [User Name: <usernameattempted>]
-                                String Residual_user = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(":"));
-                                Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Residual_user.Length + 1);
+                                String Label = Logfile_rest_of_single_line.Substring(0, Logfile_rest_of_single_line.IndexOf(":"));
+                                Logfile_rest_of_single_line = Logfile_rest_of_single_line.Substring(Label.Length + 1);
                                 username = Logfile_rest_of_single_line;
                                 username = username.Trim();
 
@@ -2018,7 +2018,7 @@ namespace BotFenceService
                                     cur_stats.NumAttacks1h++;
                                     cur_stats.NumAttacks24h++;
                                     fast_Check_Attacks(entry.IP, entry.Username, entry.Target, entry.timestamp);
-                                    not_so_long_ago = true;
+                                    attack_recorded = true;
 
                                     if (show_in_log)
                                     {
@@ -2029,11 +2029,11 @@ namespace BotFenceService
                             // Reset after every line that was parsed, including the matching one,
                             // so each denial counts at most once. A line skipped by a continue
                             // does not reach this reset.
-                            found_several_logins_in_a_row = false;
+                            previous_line_denied = false;
                         }
                         catch (Exception exc)
                         {
-                            debuglog("Exception in FTP log analyze line: #" + Logfile_rest_oflinestring + "#:");
+                            debuglog("Exception in FTP log analyze line: #" + logline + "#:");
                             debuglog(exc.ToString());
                         }
                     }
@@ -2056,7 +2056,7 @@ namespace BotFenceService
                 debuglog("Exception in FTP logread: " + exc.ToString());
             }
 
-            return not_so_long_ago;
+            return attack_recorded;
         }
 
         //
