@@ -455,18 +455,14 @@ namespace BotFenceService
             Attacks = Read_Attacks_from_file();
             // we don't need/want longer than 7 days:
             Attacks.RemoveAll(aa => aa.timestamp < DateTime.Now.AddDays(-7));
-            var hlp = Attacks.OrderBy(a => a.timestamp);
+            var newest_attack = Attacks.OrderBy(a => a.timestamp).LastOrDefault();
             // With no saved attacks, history reads start 7 days back. Otherwise they start at the
             // newest saved timestamp, so saved and rescanned events do not overlap. An event with
             // exactly that timestamp is still read again.
             Attacks_read_until = DateTime.Now.AddDays(-7);
-            if (hlp != null)
+            if (newest_attack != null)
             {
-                var hlp3 = hlp.LastOrDefault();
-                if (hlp3 != null)
-                {
-                    Attacks_read_until = hlp3.timestamp;
-                }
+                Attacks_read_until = newest_attack.timestamp;
             }
             log(String.Format(Strings.strFoundAttacks, Attacks.Count));
 
@@ -1076,11 +1072,11 @@ namespace BotFenceService
 
                     // Only the last hour. If an IP appears 3 times in that hour, its numAttacks is
                     // 3.
-                    foreach (var single_attackingIP in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1))).GroupBy(aa => aa.IP, aa => (DateTime?)aa.timestamp))
+                    foreach (var single_attackingIP in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1))).GroupBy(aa => aa.IP))
                     {
                         AttackIPcached single_AttackIPcache = new AttackIPcached();
                         single_AttackIPcache.IP = single_attackingIP.Key;
-                        single_AttackIPcache.numAttacks = single_attackingIP.Count<DateTime?>();
+                        single_AttackIPcache.numAttacks = single_attackingIP.Count();
 
                         AttackIPscached.Add(single_AttackIPcache);
                     }
@@ -1103,7 +1099,7 @@ namespace BotFenceService
 
                         // Collects each distinct IP once per user, regardless of how many attempts
                         // it made.
-                        foreach (var AttackingIP in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1)) && a1.Username == AttackedUser_single.Username).GroupBy(aa => aa.IP, aa => (DateTime?)aa.timestamp))
+                        foreach (var AttackingIP in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1)) && a1.Username == AttackedUser_single.Username).GroupBy(aa => aa.IP))
                         {
                             AttackedUser_single.AttackingIPs.Add(AttackingIP.Key);
                         }
@@ -1132,17 +1128,17 @@ namespace BotFenceService
         {
 
             String Email_Subject = Strings.strEmailDailySubject;
-            String Logfile_Filename = Strings.DailyReportFilename;
+            String Report_Filename = Strings.DailyReportFilename;
             if (periodhours > 24)
             {
                 Email_Subject = Strings.strEmailWeekySubject;
-                Logfile_Filename = Strings.WeeklyReportFilename;
+                Report_Filename = Strings.WeeklyReportFilename;
             }
 
             // The expired-licence template replaces both the daily and the weekly template.
             if (!License.Is_valid())
             {
-                Logfile_Filename = Strings.ReportFilenameExpired;
+                Report_Filename = Strings.ReportFilenameExpired;
             }
 
             // send mail about last attacks
@@ -1226,7 +1222,7 @@ namespace BotFenceService
                         {
                             // At most 5 rows are written.
                             if (numitems > 4) break;
-                            top5countries_list_string = top5countries_list_string + String.Format(Strings.strEmailTopCountries, new object[] { top5countries_item_listed.Country, top5countries_item_listed.Attacks.ToString() }) + "<br />";
+                            top5countries_list_string = top5countries_list_string + String.Format(Strings.strEmailTopCountries, top5countries_item_listed.Country, top5countries_item_listed.Attacks.ToString()) + "<br />";
                             numitems++;
                         }
                     }
@@ -1245,7 +1241,7 @@ namespace BotFenceService
                         foreach (var top5countries_item_listed in result_top5countries_listed_all)
                         {
                             if (numitems > 4) break;
-                            top5countries_list_string_all = top5countries_list_string_all + String.Format(Strings.strEmailTopCountries, new object[] { top5countries_item_listed.Country, top5countries_item_listed.Attacks.ToString() }) + "<br />";
+                            top5countries_list_string_all = top5countries_list_string_all + String.Format(Strings.strEmailTopCountries, top5countries_item_listed.Country, top5countries_item_listed.Attacks.ToString()) + "<br />";
                             numitems++;
                         }
                     }
@@ -1257,7 +1253,7 @@ namespace BotFenceService
     (a.timestamp > System.DateTime.Now.AddHours(-1 * periodhours))
   ).Count();
                     }
-                    report = System.IO.File.ReadAllText(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + Logfile_Filename);
+                    report = System.IO.File.ReadAllText(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + Report_Filename);
                     report = report.Replace("$servername$", System.Environment.MachineName);
                     report = report.Replace("$newips$", lastattacks);
                     report = report.Replace("$removedips$", lastunblocks);
@@ -2290,8 +2286,7 @@ namespace BotFenceService
             try
             {
                 // single attacker:
-                foreach (var curIPAttacks in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1 * period_hours))).GroupBy(aa => aa.IP,
-                    aa => (DateTime?)aa.timestamp))
+                foreach (var curIPAttacks in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1 * period_hours))).GroupBy(aa => aa.IP))
                 {
                     // With a threshold of 5, an IP with 5 attempts in the window is blocked.
                     if (curIPAttacks.Count() >= Attack_threshold)
@@ -2299,22 +2294,22 @@ namespace BotFenceService
                         lock (BlockedIPs_lock)
                         {
                             // first check whether IP is blocked already:
-                            var alreadyoppenent = BlockedIPs.Find(bip => bip.IP == curIPAttacks.Key);
-                            if (alreadyoppenent != null)
+                            var blocked_opponent = BlockedIPs.Find(bip => bip.IP == curIPAttacks.Key);
+                            if (blocked_opponent != null)
                             {
                                 // An IP that is already blocked just gets its Count raised, once
                                 // for each slow check in which it is still over the threshold.
-                                alreadyoppenent.Count++;
+                                blocked_opponent.Count++;
                                 continue;
                             }
-                            BlockedIP alreadyopponent_3 = null;
+                            BlockedIP new_blocked_opponent = null;
                             lock (new_BlockedIPs_lock)
                             {
-                                alreadyopponent_3 = new_BlockedIPs.Find(bip => bip.IP == curIPAttacks.Key);
+                                new_blocked_opponent = new_BlockedIPs.Find(bip => bip.IP == curIPAttacks.Key);
                             }
-                            if (alreadyopponent_3 != null)
+                            if (new_blocked_opponent != null)
                             {
-                                alreadyopponent_3.Count++;
+                                new_blocked_opponent.Count++;
                                 continue;
                             }
 
@@ -2383,8 +2378,7 @@ namespace BotFenceService
 
                 // account based counting:
                 // multiple attackers to same user (botnet):
-                foreach (var UserIP in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1 * period_hours))).GroupBy(uip => uip.Username,
-                    uip => (long?)uip.IP))
+                foreach (var UserIP in Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1 * period_hours))).GroupBy(uip => uip.Username))
                 {
                     // Placeholder usernames are skipped, since many IPs sharing one of them says
                     // nothing about a botnet.
@@ -2395,8 +2389,7 @@ namespace BotFenceService
                         continue;
                     }
 
-                    var distinctIPsforNonblankUsername = Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1 * period_hours) && a1.Username == UserIP.Key)).GroupBy(ggg => ggg.IP,
-                       ggg => (DateTime?)ggg.timestamp);
+                    var distinctIPsforNonblankUsername = Attacks.Where(a1 => (a1.timestamp > DateTime.Now.AddHours(-1 * period_hours) && a1.Username == UserIP.Key)).GroupBy(ggg => ggg.IP);
                     // With a botnet threshold of 10, all the IPs in a group of 10 distinct IPs
                     // trying one user are blocked.
                     if (distinctIPsforNonblankUsername.Count() >= Botnet_threshold)
@@ -2409,20 +2402,20 @@ namespace BotFenceService
                             {
                                 // first check whether IP is blocked already:
 
-                                var alreadyoppenent = BlockedIPs.Find(bip => bip.IP == one_of_the_culprits.Key);
-                                if (alreadyoppenent != null)
+                                var blocked_opponent = BlockedIPs.Find(bip => bip.IP == one_of_the_culprits.Key);
+                                if (blocked_opponent != null)
                                 {
-                                    alreadyoppenent.Count++;
+                                    blocked_opponent.Count++;
                                     continue;
                                 }
-                                BlockedIP alreadyopponent_3 = null;
+                                BlockedIP new_blocked_opponent = null;
                                 lock (new_BlockedIPs_lock)
                                 {
-                                    alreadyopponent_3 = new_BlockedIPs.Find(bip => bip.IP == one_of_the_culprits.Key);
+                                    new_blocked_opponent = new_BlockedIPs.Find(bip => bip.IP == one_of_the_culprits.Key);
                                 }
-                                if (alreadyopponent_3 != null)
+                                if (new_blocked_opponent != null)
                                 {
-                                    alreadyopponent_3.Count++;
+                                    new_blocked_opponent.Count++;
                                     continue;
                                 }
 
@@ -2520,25 +2513,25 @@ namespace BotFenceService
                 attackIPsCached.numAttacks++;
 
                 bool blocked_already = false;
-                bool blocked_already_3 = false;
+                bool new_blocked_already = false;
                 // Both lists are read under BlockedIPs_lock, which ServicenewBlocks holds while it
                 // moves an entry from new_BlockedIPs to BlockedIPs, so the entry is found in one.
                 lock (BlockedIPs_lock)
                 {
-                    var alreadyoppenent = BlockedIPs.Find(c => c.IP == new_Attack_IP);
-                    blocked_already = (alreadyoppenent != null);
+                    var blocked_opponent = BlockedIPs.Find(c => c.IP == new_Attack_IP);
+                    blocked_already = (blocked_opponent != null);
                     // Raises Count whether or not this call ends up blocking.
-                    if (blocked_already) alreadyoppenent.Count++;
+                    if (blocked_already) blocked_opponent.Count++;
                     lock (new_BlockedIPs_lock)
                     {
-                        var alreadyopponent_3 = new_BlockedIPs.Find(b => b.IP == new_Attack_IP);
-                        blocked_already_3 = (alreadyopponent_3 != null);
-                        if (blocked_already_3) alreadyopponent_3.Count++;
+                        var new_blocked_opponent = new_BlockedIPs.Find(b => b.IP == new_Attack_IP);
+                        new_blocked_already = (new_blocked_opponent != null);
+                        if (new_blocked_already) new_blocked_opponent.Count++;
                     }
                 }
 
                 // Only the 1h trigger is used here. The 24h limits are left to slow_Check_Attacks.
-                if ((attackIPsCached.numAttacks >= Config.attack_trigger_1h) && (!blocked_already_3) && (!blocked_already))
+                if ((attackIPsCached.numAttacks >= Config.attack_trigger_1h) && (!new_blocked_already) && (!blocked_already))
                 {
                     if (License.Is_valid())
                     {
@@ -2595,20 +2588,20 @@ namespace BotFenceService
                     // common target of many IPs (botnet): block all of them
                     foreach (var block_this_ip in AttackedUser.AttackingIPs)
                     {
-                        bool blocked_already_4 = false;
-                        bool blocked_already_5 = false;
+                        bool blocked_already = false;
+                        bool new_blocked_already = false;
                         lock (BlockedIPs_lock)
                         {
-                            var alreadyoppenent4 = BlockedIPs.Find(c => c.IP == block_this_ip);
-                            blocked_already_4 = (alreadyoppenent4 != null);
+                            var blocked_opponent = BlockedIPs.Find(c => c.IP == block_this_ip);
+                            blocked_already = (blocked_opponent != null);
                             lock (new_BlockedIPs_lock)
                             {
-                                var alreadyoppenent5 = new_BlockedIPs.Find(b => b.IP == block_this_ip);
-                                blocked_already_5 = (alreadyoppenent5 != null);
+                                var new_blocked_opponent = new_BlockedIPs.Find(b => b.IP == block_this_ip);
+                                new_blocked_already = (new_blocked_opponent != null);
                             }
                         }
 
-                        if ((!blocked_already_5) && (!blocked_already_4))
+                        if ((!new_blocked_already) && (!blocked_already))
                         {
                             if (License.Is_valid())
                             {
@@ -2798,10 +2791,10 @@ namespace BotFenceService
         {
             System.DateTime Method_start = System.DateTime.Now;
             debuglog("Write_Attacks_to_file");
-            List<AttackEntry> bipl = new List<AttackEntry>();
+            List<AttackEntry> attacks_copy = new List<AttackEntry>();
             lock (Attacks_lock)
             {
-                bipl.AddRange(Attacks);
+                attacks_copy.AddRange(Attacks);
             }
             // write new attacks file
             String attacks_filename = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\attacks.xml";
@@ -2811,7 +2804,7 @@ namespace BotFenceService
                 // StreamWriter truncates the file first, so a failure during Serialize leaves it
                 // partly written, and the next read falls back to an empty list.
                 TextWriter writer = new StreamWriter(attacks_filename);
-                serializer.Serialize(writer, bipl);
+                serializer.Serialize(writer, attacks_copy);
                 writer.Close();
             }
             catch (Exception exc)
@@ -2828,16 +2821,16 @@ namespace BotFenceService
         //
         static private List<Block_unblock_event> Read_block_unblock_events()
         {
-            String attacks_filename = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\block_unblock_events.xml";
+            String events_filename = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\block_unblock_events.xml";
             try
             {
-                if (!System.IO.File.Exists(attacks_filename))
+                if (!System.IO.File.Exists(events_filename))
                 {
                     return new List<Block_unblock_event>();
                 }
 
                 XmlSerializer deserializer = new XmlSerializer(typeof(List<Block_unblock_event>));
-                using (TextReader reader = new StreamReader(attacks_filename))
+                using (TextReader reader = new StreamReader(events_filename))
                 {
                     return (List<Block_unblock_event>)deserializer.Deserialize(reader);
                 }
@@ -2854,14 +2847,14 @@ namespace BotFenceService
         //
         // write block/unblock events to file
         //
-        static private void Write_block_unblock_events(List<Block_unblock_event> bipl)
+        static private void Write_block_unblock_events(List<Block_unblock_event> events)
         {
-            String attacks_filename = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\block_unblock_events.xml";
+            String events_filename = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\block_unblock_events.xml";
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<Block_unblock_event>));
-                TextWriter writer = new StreamWriter(attacks_filename);
-                serializer.Serialize(writer, bipl);
+                TextWriter writer = new StreamWriter(events_filename);
+                serializer.Serialize(writer, events);
                 writer.Close();
             }
             catch (Exception exc)
@@ -2874,7 +2867,7 @@ namespace BotFenceService
         //
         // Write new blocked IP list to file
         //
-        static private void Write_blocked_IPs_to_file(List<BlockedIP> bipl)
+        static private void Write_blocked_IPs_to_file(List<BlockedIP> blocked_IPs)
         {
             // write new BlockedIPs file
             String blocked_ips_filename = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\BlockedIPs.xml";
@@ -2882,7 +2875,7 @@ namespace BotFenceService
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<BlockedIP>));
                 TextWriter writer = new StreamWriter(blocked_ips_filename);
-                serializer.Serialize(writer, bipl);
+                serializer.Serialize(writer, blocked_IPs);
                 writer.Close();
             }
             catch (Exception exc)
@@ -2998,11 +2991,11 @@ namespace BotFenceService
                         {
                             // Deletes the dated logs exactly DeleteLogfilesAfterNrDays to +4 days
                             // old. This only covers a gap of up to 5 days without logging.
-                            for (int still_log = 0; still_log < 5; still_log++)
+                            for (int extra_day = 0; extra_day < 5; extra_day++)
                             {
                                 try
                                 {
-                                    File.Delete(folder + "\\" + baseFileName + DateTime.Now.AddDays(0 - DeleteLogfilesAfterNrDays - still_log).ToString("yyyyMMdd") + ".log");
+                                    File.Delete(folder + "\\" + baseFileName + DateTime.Now.AddDays(0 - DeleteLogfilesAfterNrDays - extra_day).ToString("yyyyMMdd") + ".log");
                                 }
                                 catch
                                 { // the old logfile may not exist
