@@ -2441,11 +2441,11 @@ namespace BotFenceService
                                         var curUsers = Attacks.Where(a => ((a.IP == one_of_the_culprits.Key) && (a.Target == curTargetsAndUsers.Key) && a.timestamp > DateTime.Now.AddHours(-1 * period_hours))).GroupBy(b => b.Username, b => b.timestamp);
                                         if (curUsers.Count() == 4)
                                         {
-                                            username = string.Format(Strings.strAccount2plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.Count() - 2);
+                                            username = username + ", " + string.Format(Strings.strAccount2plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.Count() - 2);
                                         }
                                         else if (curUsers.Count() > 4)
                                         {
-                                            username = string.Format(Strings.strAccount3plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.ElementAt(2).Key, curUsers.Count() - 3);
+                                            username = username + ", " + string.Format(Strings.strAccount3plus, curUsers.ElementAt(0).Key, curUsers.ElementAt(1).Key, curUsers.ElementAt(2).Key, curUsers.Count() - 3);
                                         }
                                         else
                                         {
@@ -2453,10 +2453,10 @@ namespace BotFenceService
                                             {
                                                 username = username + ", " + curuser.Key;
                                             }
-                                            username = username.Substring(2); // ignore the first comma
                                         }
                                     }
                                     targets = targets.Substring(2); // ignore the first comma
+                                    username = username.Substring(2); // ignore the first comma
 
                                     var blocked_ip = new BlockedIP();
                                     blocked_ip.IP = one_of_the_culprits.Key;
